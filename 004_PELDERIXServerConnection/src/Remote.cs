@@ -99,7 +99,7 @@ namespace PELDERIX.ServerConnection
             if (result1.IsSuccess) return result1;
             body.Details += "\n" + result1.Details;
             if (result1.IsSuccess) return result1;
-            ConnectionTest result2 = CheckConnectionWithDefaultProxy().Result;
+            ConnectionTest result2 = CheckConnectionWithSpecifiedProxyCredentials(Settings.LocalSetting.ProxyServer, Settings.LocalSetting.ProxyPort, Settings.LocalSetting.ProxyUsername, Settings.LocalSetting.ProxyPassword, Settings.LocalSetting.ProxyDomain).Result;
             if (result2.IsSuccess) return result2;
             body.Details += "\n" + result2.Details;
             if (result2.IsSuccess) return result2;
