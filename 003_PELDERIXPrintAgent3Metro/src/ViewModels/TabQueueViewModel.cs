@@ -14,7 +14,9 @@ public class TabQueueViewModel : ViewModelBase {
         Init();
     }
 
-    private void Init() { }
+    private void Init() {
+        CurrentQueue = MainContext.QConnector.Connection.PrintQueue();
+    }
 
     /// <summary>
     /// Never returns null. An empty list is handed out but not kept until a queue is set.
