@@ -79,15 +79,16 @@ namespace PELDERIX.ServerConnection
 
         private async Task Loop(CancellationToken token)
         {
+            await Connect();
             while (!token.IsCancellationRequested)
             {
-                if (ConnectionStatus != ConnectionStateEnum.Connected)
-                {
-                    await Connect();
-                }
                 if (ConnectionStatus == ConnectionStateEnum.Connected)
                 {
                     await Print();
+                }
+                else
+                {
+                    await Connect();
                 }
                 var secs = ConnectionStatus == ConnectionStateEnum.Connected ? Settings.PrintAgent.FallBackLoopSecs : DisconnectedLoopSecs;
                 try
@@ -125,10 +126,7 @@ namespace PELDERIX.ServerConnection
             {
                 Logger.Error(ex, "Connect");
                 EventLogging.Write("Failed to connect: " + ex.GetInnerMostMessage());
-                if (ConnectionStatus != ConnectionStateEnum.Connected)
-                {
-                    ConnectionStatus = ConnectionStateEnum.Disconnected;
-                }
+                ConnectionStatus = ConnectionStateEnum.Disconnected;
             }
         }
 
@@ -149,7 +147,12 @@ namespace PELDERIX.ServerConnection
             try
             {
                 var jobs = await Remote.Get_PendingPrintJobs();
-                if (jobs == null) return;
+                if (jobs == null)
+                {
+                    // The server could not be reached or refused the agent: connect again.
+                    ConnectionStatus = ConnectionStateEnum.Disconnected;
+                    return;
+                }
                 foreach (var job in jobs)
                 {
                     try

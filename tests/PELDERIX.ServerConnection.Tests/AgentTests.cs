@@ -56,10 +56,13 @@ namespace PELDERIX.ServerConnection.Tests
                 Assert.Equal(api.CurrentPrintAgent().UId, (Guid)JObject.Parse(File.ReadAllText(Settings.ConfigFilePath))["UId"]);
                 Assert.Equal(StandIn.Url, api.UrlLinkForAdmin());
             }
+            // A print pass that can't reach the server leaves the agent to connect again.
+            api.Print();
+            Assert.Equal("Disconnected", api.CurrentConnectionStatus());
             api.Reconnect();
             Assert.Equal("Disconnected", api.CurrentConnectionStatus());
             Assert.Contains(EventLogging.EventLog(), e => e.Message.StartsWith("Failed to connect"));
-            Assert.Equal(new[] { "Connecting", "Connected", "Connecting", "Disconnected" }, listener.Statuses);
+            Assert.Equal(new[] { "Connecting", "Connected", "Disconnected", "Connecting", "Disconnected" }, listener.Statuses);
         }
 
         [Fact]
