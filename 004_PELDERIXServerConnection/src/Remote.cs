@@ -58,7 +58,7 @@ namespace PELDERIX.ServerConnection
             {
                 EventLogging.Write("Failed to negotiate: " + ex.Message);
             }
-            if (_backendHosts == null)
+            if (_backendHosts == null || string.IsNullOrEmpty(_backendHosts.PrintServer))
                 _backendHosts = new BackendServicePaths() { PrintServer = defaultApiHost, ShipServer = defaultShipHost };
             EventLogging.Write("Home: " + HostUrls.ShipServer);
             EventLogging.Write("Print Server: " + HostUrls.PrintServer);

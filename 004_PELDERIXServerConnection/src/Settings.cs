@@ -124,7 +124,7 @@ namespace PELDERIX.ServerConnection
             LocalSetting.HasProxy = useProxy;
             LocalSetting.ProxyServer = proxy;
             LocalSetting.ProxyPort = port;
-            LocalSetting.ProxyUsername = username;
+            LocalSetting.ProxyUsername = useAuthentication ? username : null;
             LocalSetting.ProxyDomain = domain;
             LocalSetting.ProxyPassword = password;
             SaveConfig();

@@ -3,6 +3,9 @@ using PELDERIX.PrintAgent3.Models;
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace PELDERIX.ServerConnection.Tests
@@ -63,6 +66,27 @@ namespace PELDERIX.ServerConnection.Tests
             Assert.Equal("Disconnected", api.CurrentConnectionStatus());
             Assert.Contains(EventLogging.EventLog(), e => e.Message.StartsWith("Failed to connect"));
             Assert.Equal(new[] { "Connecting", "Connected", "Disconnected", "Connecting", "Disconnected" }, listener.Statuses);
+        }
+
+        [Fact]
+        public void NegotiateFallsBackToTheConfiguredHostsWhenTheServerNamesNone()
+        {
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add(StandIn.Url + "/");
+                server.Start();
+                server.BeginGetContext(result =>
+                {
+                    var response = server.EndGetContext(result).Response;
+                    var body = Encoding.UTF8.GetBytes("{\"PrintServer\":\"\",\"ShipServer\":\"\"}");
+                    response.ContentType = "application/json";
+                    response.OutputStream.Write(body, 0, body.Length);
+                    response.Close();
+                }, null);
+                var negotiate = Task.Run(() => Remote.NegotiateConnection().Result);
+                Assert.True(negotiate.Wait(TimeSpan.FromSeconds(10)));
+                Assert.Equal(StandIn.Url, negotiate.Result.PrintServer);
+            }
         }
 
         [Fact]
