@@ -25,7 +25,7 @@ public class HomeTabViewModel : ViewModelBase {
         MainContext.EConnector.OnStatusChanged += Connector_OnStatusChanged;
 
         // Seeds the state now, so the tab shows something before any status event arrives.
-        StatusUpdate(MainContext.QConnector.Connection.CurrentConnectionStatus());
+        StatusUpdate(MainContext.QConnector.Connection?.CurrentConnectionStatus() ?? "Disconnected");
     }
 
     private void Connector_OnStatusChanged(string newStatus) {
@@ -47,7 +47,7 @@ public class HomeTabViewModel : ViewModelBase {
         get {
             // Fetched from the service on every read. A null agent only drops the site and
             // installation lines.
-            var pa = MainContext.QConnector.Connection.CurrentPrintAgent();
+            var pa = MainContext.QConnector.Connection?.CurrentPrintAgent();
             var appendStr = pa == null ? "" : "\nSite: " + pa.SiteName + "\nInstallation: " + pa.AgentName;
             // Only these three states are recognised. Any other value, including null, shows
             // question marks.

@@ -92,9 +92,8 @@ public class MainWindowViewModel : ViewModelBase {
             UpdateEventsList(eventLog);
         }
 
-        // The home tab reads the live status in its own Init, so its display does not depend on
-        // this value.
-        ConnectionState = "Disconnected";
+        // Disconnected only when the service could not be asked above.
+        ConnectionState ??= "Disconnected";
         
         Title = "Print Agent 3";
         SelectedTab = 0;
@@ -103,7 +102,7 @@ public class MainWindowViewModel : ViewModelBase {
         TabQueue = new TabQueueViewModel(this);
         TabProxy = new TabProxyViewModel(this);
 
-        VersionText = "version " + QConnector.Connection.CurrentVersion();
+        VersionText = "version " + QConnector.Connection?.CurrentVersion();
     }
 
     public delegate void ShutdownRequestHandler();

@@ -22,7 +22,7 @@ public class TabEventsViewModel : ViewModelBase {
         MainContext.EConnector.OnLogMessageReceived += Connector_OnLogMessageReceived;
 
         // Records through the query connection that this UI has opened.
-        MainContext.QConnector.Connection.AddEvent("Opened UI Interface");
+        MainContext.QConnector.Connection?.AddEvent("Opened UI Interface");
     }
 
     private void Connector_OnLogMessageReceived(List<EventMessage> list) {

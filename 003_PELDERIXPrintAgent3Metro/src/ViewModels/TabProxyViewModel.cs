@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using PELDERIX.PrintAgent3.Models;
 
 namespace PELDERIX.PrintAgent3.Metro.ViewModels;
 
@@ -20,7 +21,7 @@ public class TabProxyViewModel : ViewModelBase {
     }
 
     private void Init() {
-        var currentConfig = MainContext.QConnector.Connection.CurrentSettings();
+        var currentConfig = MainContext.QConnector.Connection?.CurrentSettings() ?? new LocalSettings();
         UseProxyServer = currentConfig.HasProxy;
         ProxyServerAddress = currentConfig.ProxyServer;
         ProxyServerPort = currentConfig.ProxyPort;
@@ -74,6 +75,7 @@ public class TabProxyViewModel : ViewModelBase {
         }
         catch (Exception e) {
             Trace.Write(e);
+            MessageBox.Show(e.Message, "Proxy Settings", MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 

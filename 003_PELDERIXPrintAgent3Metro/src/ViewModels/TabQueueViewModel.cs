@@ -15,7 +15,7 @@ public class TabQueueViewModel : ViewModelBase {
     }
 
     private void Init() {
-        CurrentQueue = MainContext.QConnector.Connection.PrintQueue();
+        CurrentQueue = MainContext.QConnector.Connection?.PrintQueue();
     }
 
     /// <summary>
