@@ -20,7 +20,7 @@ namespace PELDERIX.ServerConnection.Tests
         private static Process StartService(StringBuilder output)
         {
             // The service's own build output, beside this project's: bin/<Configuration>/net48.
-            var folder = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "PELDERIX.ServerConnection.Tests"), "004_PELDERIXServerConnection");
+            var folder = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "PELDERIX.ServerConnection.Tests"), "PELDERIX.ServerConnection");
             var info = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, "PELDERIX.ServerConnection.exe") + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             var service = Process.Start(info);
