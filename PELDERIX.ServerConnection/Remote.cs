@@ -25,7 +25,7 @@ namespace PELDERIX.ServerConnection
             {
                 if (_backendHosts == null || string.IsNullOrEmpty(_backendHosts.PrintServer))
                 {
-                    var ignoreIntentionallyForAsynchronousCall = NegotiateConnection().Result;
+                    _ = NegotiateConnection().Result;
                 }
                 return _backendHosts;
             }
@@ -92,17 +92,17 @@ namespace PELDERIX.ServerConnection
             ConnectionTest body = new ConnectionTest();
 
 
-            ConnectionTest result = CheckDirectConnection().Result;
-            if (result.IsSuccess) return result;
-            body.Details += result.Details;
-            ConnectionTest result1 = CheckConnectionWithDefaultProxy().Result;
-            if (result1.IsSuccess) return result1;
-            body.Details += "\n" + result1.Details;
-            if (result1.IsSuccess) return result1;
-            ConnectionTest result2 = CheckConnectionWithSpecifiedProxyCredentials(Settings.LocalSetting.ProxyServer, Settings.LocalSetting.ProxyPort, Settings.LocalSetting.ProxyUsername, Settings.LocalSetting.ProxyPassword, Settings.LocalSetting.ProxyDomain).Result;
-            if (result2.IsSuccess) return result2;
-            body.Details += "\n" + result2.Details;
-            if (result2.IsSuccess) return result2;
+            ConnectionTest directResult = CheckDirectConnection().Result;
+            if (directResult.IsSuccess) return directResult;
+            body.Details += directResult.Details;
+            ConnectionTest defaultProxyResult = CheckConnectionWithDefaultProxy().Result;
+            if (defaultProxyResult.IsSuccess) return defaultProxyResult;
+            body.Details += "\n" + defaultProxyResult.Details;
+            if (defaultProxyResult.IsSuccess) return defaultProxyResult;
+            ConnectionTest savedProxyResult = CheckConnectionWithSpecifiedProxyCredentials(Settings.LocalSetting.ProxyServer, Settings.LocalSetting.ProxyPort, Settings.LocalSetting.ProxyUsername, Settings.LocalSetting.ProxyPassword, Settings.LocalSetting.ProxyDomain).Result;
+            if (savedProxyResult.IsSuccess) return savedProxyResult;
+            body.Details += "\n" + savedProxyResult.Details;
+            if (savedProxyResult.IsSuccess) return savedProxyResult;
             return body;
         }
         private async static Task<ConnectionTest> CheckDirectConnection()

@@ -20,13 +20,13 @@ namespace PELDERIX.ServerConnection
         {
             get
             {
-                String separator = "";
+                String environmentSuffix = "";
                 String apiPath = ConfigurationManager.AppSettings["ApiPath"] ?? "https://dev-ps3.printagent.example";
                 if (apiPath.Contains("-"))
                 {
-                    separator = "-" + apiPath.Substring(0, apiPath.IndexOf("-")).Replace("https://", "").Replace("http://", "");
+                    environmentSuffix = "-" + apiPath.Substring(0, apiPath.IndexOf("-")).Replace("https://", "").Replace("http://", "");
                 }
-                return DataFolder + "\\appconfig" + separator + ".txt";
+                return DataFolder + "\\appconfig" + environmentSuffix + ".txt";
             }
         }
 
@@ -60,8 +60,8 @@ namespace PELDERIX.ServerConnection
                     {
                         newDir.Create();
                     }
-                    FileInfo[] readme = oldDir.GetFiles();
-                    foreach (FileInfo f in readme)
+                    FileInfo[] files = oldDir.GetFiles();
+                    foreach (FileInfo f in files)
                     {
                         f.MoveTo(newDir.FullName + "\\" + f.Name);
                     }
