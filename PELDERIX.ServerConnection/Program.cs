@@ -1,4 +1,5 @@
 using log4net;
+using PELDERIX.PrintAgent3.Models;
 using Topshelf;
 
 namespace PELDERIX.ServerConnection
@@ -12,23 +13,23 @@ namespace PELDERIX.ServerConnection
         {
             log4net.Config.XmlConfigurator.Configure();
 
-            var rc = HostFactory.Run(x =>                                   //1
+            HostFactory.Run(x =>
             {
-                x.Service<AppManager>(s =>                        //2
+                x.Service<AppManager>(s =>
                 {
-                    s.ConstructUsing(name => new AppManager());     //3
-                    s.WhenStarted(tc => tc.Start());              //4
-                    s.WhenStopped(tc => tc.Stop());               //5
+                    s.ConstructUsing(name => new AppManager());
+                    s.WhenStarted(manager => manager.Start());
+                    s.WhenStopped(manager => manager.Stop());
                 });
-                x.RunAsLocalSystem();                           //6
+                x.RunAsLocalSystem();
 
                 x.StartAutomatically();
                 x.EnableServiceRecovery(r => { r.RestartService(1); r.RestartService(1); r.SetResetPeriod(1); });
 
 
-                x.SetDescription("Print Agent 3 Service");        //7
-                x.SetDisplayName("Print Agent 3");                       //8
-                x.SetServiceName("pa3");
+                x.SetDescription(Constants.SERVICE_DESCRIPTION);
+                x.SetDisplayName(Constants.SERVICE_DISPLAY_NAME);
+                x.SetServiceName(Constants.SERVICE_NAME);
             });
         }
     }

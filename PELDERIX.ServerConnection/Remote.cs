@@ -380,7 +380,7 @@ namespace PELDERIX.ServerConnection
         {
             using (new ProcessTimer("Get_JobDetails"))
             {
-                HttpResponseMessage response = await ApiHttpClient.GetAsync(string.Format("api/printjobs?id={0}&labelTypeId=4", jobId));
+                HttpResponseMessage response = await ApiHttpClient.GetAsync(string.Format("api/printjobs?id={0}&labelTypeId={1}", jobId, (int)PrintItem.LabelTypeEnum.PNG));
                 if (response.IsSuccessStatusCode)
                 {
                     return await response.Content.ReadAsAsync<List<PrintItem>>();

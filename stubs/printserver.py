@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the print server, which these machines cannot reach.
 
-Answers the calls that 004's Remote.cs makes, keeping agents, printers and jobs in memory:
+Answers the calls that the service's Remote.cs makes, keeping agents, printers and jobs in memory:
   GET  api/negotiate           this server's own address as PrintServer and ShipServer
   GET  api/agent3?token=&agentname=   registers the agent (a new UId when the token is unknown)
                                and returns it with a fresh AuthToken

@@ -1,5 +1,5 @@
 // Stand-in for the Topshelf service host library, which is not served here. It holds only the
-// members that 004's Program.cs calls, and runs the service as a console program: it builds the
+// members that Program.cs calls, and runs the service as a console program: it builds the
 // service, calls WhenStarted, waits for Ctrl+C, then calls WhenStopped. The Windows service
 // settings (account, start mode, recovery, description) have no effect. Ctrl+C reaches Mono only
 // when the console is a terminal.
@@ -8,14 +8,9 @@ using System.Threading;
 
 namespace Topshelf
 {
-    public enum TopshelfExitCode
-    {
-        Ok = 0
-    }
-
     public static class HostFactory
     {
-        public static TopshelfExitCode Run(Action<HostConfigurator> configure)
+        public static void Run(Action<HostConfigurator> configure)
         {
             var host = new HostConfigurator();
             configure(host);
@@ -31,8 +26,7 @@ namespace Topshelf
             host.Stop();
             // Ends the process here: Mono can abort while it shuts down threads still waiting on
             // the named pipes' listeners.
-            Environment.Exit((int)TopshelfExitCode.Ok);
-            return TopshelfExitCode.Ok;
+            Environment.Exit(0);
         }
     }
 
